@@ -1,0 +1,117 @@
+using UnityEngine;
+
+/// <summary>
+/// Energy-based beat detector: a frame counts as a beat when its stereo energy exceeds 1.4 times
+/// the recent average.
+/// </summary>
+public class MyAudioProcessor : MonoBehaviour
+{
+    public AudioSource audioSource;
+
+    private int samplingRate;
+
+    private float[] currentSampleSpectrumL;
+    private float[] currentSampleSpectrumR;
+
+    private int sampleSize = 1024;
+    private int energyGroupAmount;
+    private float[] energyHistory;
+
+    private float pastEnergyAvg;
+    private float instantEnergy;
+    private float variance;
+
+    private float constantC = 1.4f;// es el K mostrado en la diapositiva
+
+    private float MIN_BEAT_SEPARATION = .25f;
+
+    public SpawnScript spawner;
+
+    private float tIni;
+    private int initialHistoryCount;
+
+    void Start()
+    {
+        tIni = Time.time;
+    }
+
+    /// <summary>
+    /// Runs only outside BPM mode and only while the beat-detection source plays, which starts
+    /// ahead of the audible song.
+    /// </summary>
+    void Update()
+    {
+        if (audioSource.isPlaying && !GameScript.bpmMode)
+        {
+            //Reading and storing current instant PCM data
+            audioSource.GetOutputData(currentSampleSpectrumL, 0);
+            audioSource.GetOutputData(currentSampleSpectrumR, 1);
+
+            //Calculating the instant energy
+            instantEnergy = 0;
+            for (int i = 0; i < sampleSize; i++)
+            {
+                instantEnergy += currentSampleSpectrumL[i]*currentSampleSpectrumL[i] + currentSampleSpectrumR[i]*currentSampleSpectrumR[i];
+            }
+
+            //Calculating average past 1 second energy
+            pastEnergyAvg = 0;
+            for (int i = 0; i < energyGroupAmount; i++)
+            {
+                pastEnergyAvg += energyHistory[i];
+            }
+
+            initialHistoryCount++;
+
+            // Until the history fills, averages over the frames seen so far so early frames aren't
+            // compared against zeros.
+            float count = (initialHistoryCount < energyGroupAmount) ? initialHistoryCount : energyGroupAmount;
+
+            pastEnergyAvg /= count;
+
+            //Saving and updating energy history
+            for (int i = (energyGroupAmount-1); i > 0; i--)
+            {
+                energyHistory[i] = energyHistory[i - 1];
+            }
+
+            energyHistory[0] = instantEnergy;
+
+            //Comparing instant energy with local energy average
+            if (instantEnergy > constantC * pastEnergyAvg && Time.time - tIni > MIN_BEAT_SEPARATION)
+            {
+                tIni = Time.time;
+                spawner.SpawnObject();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Must run after a clip loads; arrays are null before that. History length is sample rate over
+    /// block size, e.g. 44100 / 1024 gives 43.
+    /// </summary>
+    public void SetSong()
+    {
+        samplingRate = audioSource.clip.frequency;
+        energyGroupAmount = samplingRate / sampleSize;
+
+        energyHistory = new float[energyGroupAmount];
+        currentSampleSpectrumL = new float[sampleSize];
+        currentSampleSpectrumR = new float[sampleSize];
+        tIni = Time.time;
+        initialHistoryCount = 0;
+    }
+
+    private void DebugFunction()
+    {
+        string ssss = "";
+        for (int i = 1; i < energyGroupAmount; i++)
+        {
+            ssss += Mathf.FloorToInt(energyHistory[i]).ToString();
+            ssss += " ";
+        }
+
+        Debug.Log("Avg: " + Mathf.FloorToInt(pastEnergyAvg).ToString() + " Instant: " + Mathf.FloorToInt(instantEnergy).ToString());
+        Debug.Log(ssss);
+    }
+}
