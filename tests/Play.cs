@@ -39,8 +39,16 @@ public sealed class Play : IDisposable
         }
     }
 
-    /// <summary>The example's host: its scene built and its first frame run.</summary>
-    public Host Run() => new Host();
+    /// <summary>The example's host, its scene built and its first frame run, after the player's actions.</summary>
+    public Host Run(params string[] actions)
+    {
+        var host = new Host();
+        foreach (var action in actions)
+        {
+            Assert.NotEqual(Host.usage, host.Act(action));
+        }
+        return host;
+    }
 
     public static GameObject[] Cubes => GameObject.FindGameObjectsWithTag("BoxTag");
 
