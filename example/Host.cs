@@ -44,7 +44,8 @@ public class Host
         var number = float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var x);
         var side = arg == "left" || arg == "right";
         var game = scene.game;
-        if (words.Length > 2 || (arg == null) != (verb == "start" || verb == "resume" || verb == "restart" || verb == "quit" || verb == "back" || verb == "exit"))
+        var button = new[] { "start", "resume", "restart", "quit", "back", "exit" }.Contains(verb);
+        if (words.Length > 2 || (arg == null) != button)
         {
             return usage;
         }
