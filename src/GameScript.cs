@@ -362,6 +362,9 @@ public class GameScript : MonoBehaviour
     public void BacktoMainMenu()
     {
         score = 0;
+        // The song may have played to its end; rewinding it keeps the next game's end-of-song check
+        // from firing at once. The spawner clears its own timer and flags when the song ends.
+        soundManagerScript.StopSong();
         endMenu.SetActive(false);
         mainMenu.SetActive(true);
     }

@@ -61,13 +61,13 @@ public class MyAudioProcessor : MonoBehaviour
                 pastEnergyAvg += energyHistory[i];
             }
 
-            initialHistoryCount++;
-
-            // Until the history fills, averages over the frames seen so far so early frames aren't
-            // compared against zeros.
+            // Until the history fills, averages over the energies stored so far so early frames aren't
+            // compared against zeros; the first frame has none, so its average is NaN and it is no beat.
             float count = (initialHistoryCount < energyGroupAmount) ? initialHistoryCount : energyGroupAmount;
 
             pastEnergyAvg /= count;
+
+            initialHistoryCount++;
 
             //Saving and updating energy history
             for (int i = (energyGroupAmount-1); i > 0; i--)

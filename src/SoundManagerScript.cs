@@ -70,6 +70,7 @@ public class SoundManagerScript : MonoBehaviour
         // Both sources get their own clip from the same download so they can play independently.
         songSelectedAudioSource.clip = DownloadHandlerAudioClip.GetContent(www);
         beatDetectionAudioSource.clip = DownloadHandlerAudioClip.GetContent(www);
+        www.Dispose();
 
         GetComponent<MyAudioProcessor>().SetSong();
     }

@@ -7,11 +7,14 @@ using NAudio.Wave;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public string url;
 
         public AsyncOperation SendWebRequest() => new AsyncOperation();
+
+        /// <summary>Releases the request; its content can't be read after this.</summary>
+        public void Dispose() => url = null;
     }
 
     public static class UnityWebRequestMultimedia

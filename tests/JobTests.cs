@@ -304,14 +304,16 @@ public class JobTests
     }
 
     [Fact]
-    public void BackFromTheEndMenuResetsTheScore()
+    public void BackFromTheEndMenuResetsTheScoreAndTheSong()
     {
         using var play = new Play();
-        play.Song("a.wav", 2);
-        var host = play.Run("start", "wait 12");
+        play.Song("a.wav", 6);
+        var host = play.Run("start", "wait 14");
         GameScript.score = 40;
         Assert.StartsWith("Main Menu |", host.Act("back"));
         Assert.Equal(0, GameScript.score);
+        host.Act("start");
+        Assert.Contains("In Game Menu | Score: 0 | cubes: 0 red, 0 blue | particles: 0 | playing: song", host.Act("wait 8"));
     }
 
     [Fact]
