@@ -39,11 +39,11 @@ public class MoveCube : MonoBehaviour
         if (triggerObject.gameObject.name == "Fist")
         {
             //assogn the hand to the right glove and the gloves other stuff to variables
-            Transform test = triggerObject.transform;
+            Transform fist = triggerObject.transform;
             List<InputDevice> controllers = new List<InputDevice>();
 
             //if trigered by left fist, check if we hit the correct side and vibrate
-            if (test.transform.parent.parent.parent.gameObject.name == "Left Controller")
+            if (fist.parent.parent.parent.gameObject.name == "Left Controller")
             {
                 InputDevices.GetDevicesWithRole(InputDeviceRole.LeftHanded, controllers);
 
