@@ -140,9 +140,9 @@ public class GameScript : MonoBehaviour
         List<InputDevice> controllers = new List<InputDevice>();
         InputDevices.GetDevicesWithRole(InputDeviceRole.LeftHanded, controllers);
 
-        List<InputDevice> anotherlist = new List<InputDevice>();
-        InputDevices.GetDevicesWithRole(InputDeviceRole.RightHanded, anotherlist);
-        controllers.AddRange(anotherlist);
+        List<InputDevice> rightHandedControllers = new List<InputDevice>();
+        InputDevices.GetDevicesWithRole(InputDeviceRole.RightHanded, rightHandedControllers);
+        controllers.AddRange(rightHandedControllers);
         
         return controllers;
     }
