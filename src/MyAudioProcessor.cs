@@ -104,14 +104,14 @@ public class MyAudioProcessor : MonoBehaviour
 
     private void DebugFunction()
     {
-        string ssss = "";
+        string historyText = "";
         for (int i = 1; i < energyGroupAmount; i++)
         {
-            ssss += Mathf.FloorToInt(energyHistory[i]).ToString();
-            ssss += " ";
+            historyText += Mathf.FloorToInt(energyHistory[i]).ToString();
+            historyText += " ";
         }
 
         Debug.Log("Avg: " + Mathf.FloorToInt(pastEnergyAvg).ToString() + " Instant: " + Mathf.FloorToInt(instantEnergy).ToString());
-        Debug.Log(ssss);
+        Debug.Log(historyText);
     }
 }
