@@ -27,12 +27,12 @@ public class MyAudioProcessor : MonoBehaviour
 
     public SpawnScript spawner;
 
-    private float tIni;
+    private float lastBeatTime;
     private int initialHistoryCount;
 
     void Start()
     {
-        tIni = Time.time;
+        lastBeatTime = Time.time;
     }
 
     /// <summary>
@@ -78,9 +78,9 @@ public class MyAudioProcessor : MonoBehaviour
             energyHistory[0] = instantEnergy;
 
             //Comparing instant energy with local energy average
-            if (instantEnergy > constantC * pastEnergyAvg && Time.time - tIni > MIN_BEAT_SEPARATION)
+            if (instantEnergy > constantC * pastEnergyAvg && Time.time - lastBeatTime > MIN_BEAT_SEPARATION)
             {
-                tIni = Time.time;
+                lastBeatTime = Time.time;
                 spawner.SpawnObject();
             }
         }
@@ -98,7 +98,7 @@ public class MyAudioProcessor : MonoBehaviour
         energyHistory = new float[energyGroupAmount];
         currentSampleSpectrumL = new float[sampleSize];
         currentSampleSpectrumR = new float[sampleSize];
-        tIni = Time.time;
+        lastBeatTime = Time.time;
         initialHistoryCount = 0;
     }
 
