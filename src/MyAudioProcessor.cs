@@ -10,8 +10,8 @@ public class MyAudioProcessor : MonoBehaviour
 
     private int samplingRate;
 
-    private float[] currentSampleSpectrumL;
-    private float[] currentSampleSpectrumR;
+    private float[] currentSamplesL;
+    private float[] currentSamplesR;
 
     private int sampleSize = 1024;
     private int energyGroupAmount;
@@ -44,14 +44,14 @@ public class MyAudioProcessor : MonoBehaviour
         if (audioSource.isPlaying && !GameScript.bpmMode)
         {
             //Reading and storing current instant PCM data
-            audioSource.GetOutputData(currentSampleSpectrumL, 0);
-            audioSource.GetOutputData(currentSampleSpectrumR, 1);
+            audioSource.GetOutputData(currentSamplesL, 0);
+            audioSource.GetOutputData(currentSamplesR, 1);
 
             //Calculating the instant energy
             instantEnergy = 0;
             for (int i = 0; i < sampleSize; i++)
             {
-                instantEnergy += currentSampleSpectrumL[i]*currentSampleSpectrumL[i] + currentSampleSpectrumR[i]*currentSampleSpectrumR[i];
+                instantEnergy += currentSamplesL[i]*currentSamplesL[i] + currentSamplesR[i]*currentSamplesR[i];
             }
 
             //Calculating average past 1 second energy
@@ -96,8 +96,8 @@ public class MyAudioProcessor : MonoBehaviour
         energyGroupAmount = samplingRate / sampleSize;
 
         energyHistory = new float[energyGroupAmount];
-        currentSampleSpectrumL = new float[sampleSize];
-        currentSampleSpectrumR = new float[sampleSize];
+        currentSamplesL = new float[sampleSize];
+        currentSamplesR = new float[sampleSize];
         lastBeatTime = Time.time;
         initialHistoryCount = 0;
     }
